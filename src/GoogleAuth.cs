@@ -408,7 +408,7 @@ namespace GoogleServicesAPI {
 
         private IAuthorizationCodeFlow CreatePrimaryAuthorizationCodeFlow() {
             return new GoogleAuthorizationCodeFlow(
-                new GoogleAuthorizationCodeFlow.Initializer(
+                new FlowInitializer(
                     "https://accounts.google.com/o/oauth2/auth",
                     "https://accounts.google.com/o/oauth2/token"
                 ) {
@@ -424,7 +424,7 @@ namespace GoogleServicesAPI {
         /// </summary>
         private IAuthorizationCodeFlow CreateSecondaryAuthorizationCodeFlow() {
             return new GoogleAuthorizationCodeFlow(
-                new GoogleAuthorizationCodeFlow.Initializer(
+                new FlowInitializer(
                     "https://accounts.google.com/o/oauth2/auth",
                     BackupTokenServerUri.AbsoluteUri
                 ) {
@@ -434,6 +434,16 @@ namespace GoogleServicesAPI {
             );
         }
 
+
+        /// <summary>
+        /// Exposes the initializer constructor that takes both server addresses; Google's revoke
+        /// address completes it.
+        /// </summary>
+        private class FlowInitializer : GoogleAuthorizationCodeFlow.Initializer {
+            public FlowInitializer(string authorizationServerUrl, string tokenServerUrl)
+                : base(authorizationServerUrl, tokenServerUrl, "https://accounts.google.com/o/oauth2/revoke") {
+            }
+        }
 
         #region Helpers
 

@@ -5,7 +5,6 @@ using Google.Apis.Plus.v1;
 using Google.Apis.Services;
 using Google.Apis.Plus.v1.Data;
 using System.Threading.Tasks;
-using Microsoft.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using Google.Apis.Requests;
 

@@ -125,7 +125,7 @@ namespace GoogleServicesAPI.YouTube
                 if (broadcastIds != null && broadcastIds.Any())
                     request.Id = string.Join(",", broadcastIds);
 
-                return GetAllItemsEnumerableFromPagedListRequest(request);
+                return GetAllItemsEnumerableFromPagedListRequest<LiveBroadcast>(request);
             });
         }
 
@@ -181,7 +181,7 @@ namespace GoogleServicesAPI.YouTube
                 if (category != null || tags != null)
                 {
                     // This blocks the current thread while it polls for the video.
-                    SetInsertedLiveBroadcastProperties(insertResponse, new VideoProperties() { Category = category, Tags = tags });
+                    SetInsertedLiveBroadcastProperties(insertResponse, new VideoProperties() { CategoryId = category, Tags = tags == null ? null : tags.Split(',') });
                 }
 
                 return insertResponse;
@@ -411,7 +411,7 @@ namespace GoogleServicesAPI.YouTube
                 if (streamIds != null && streamIds.Any())
                     request.Id = string.Join(",", streamIds);
 
-                return GetAllItemsEnumerableFromPagedListRequest(request);
+                return GetAllItemsEnumerableFromPagedListRequest<LiveStream>(request);
             });
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Google.Apis.YouTube.v3.Data;
 
 namespace GoogleServicesAPI.YouTube
 {
@@ -193,5 +194,34 @@ namespace GoogleServicesAPI.YouTube
         /// The date that the video was recorded.
         /// </summary>
         public DateTime? RecordingDate;
+    }
+
+    /// <summary>
+    /// Represents the method that handles the YouTubeClient.OnVideoUploadCompleted event.
+    /// </summary>
+    /// <param name="sender">The YouTubeClient that ran the upload.</param>
+    /// <param name="e">The upload and the uploaded video.</param>
+    public delegate void VideoUploadCompletedEventHandler(object sender, VideoUploadCompletedEventArgs e);
+
+    /// <summary>
+    /// Provides data for the YouTubeClient.OnVideoUploadCompleted event.
+    /// </summary>
+    public class VideoUploadCompletedEventArgs : EventArgs
+    {
+        public VideoUploadCompletedEventArgs(IUploadInstance uploadInstance, Video video)
+        {
+            UploadInstance = uploadInstance;
+            Video = video;
+        }
+
+        /// <summary>
+        /// The upload that ended.
+        /// </summary>
+        public IUploadInstance UploadInstance { get; private set; }
+
+        /// <summary>
+        /// The uploaded video, or null if the upload did not complete.
+        /// </summary>
+        public Video Video { get; private set; }
     }
 }

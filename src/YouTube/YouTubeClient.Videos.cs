@@ -1,0 +1,223 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+using Google.Apis.Util;
+using Google.Apis.YouTube.v3;
+using Google.Apis.YouTube.v3.Data;
+
+namespace GoogleServicesAPI.YouTube
+{
+    /// <summary>
+    /// A client for connecting to the YouTube Data API (v3).
+    /// </summary>
+    public partial class YouTubeClient
+    {
+        /// <summary>
+        /// Initializes a new YouTube client
+        /// </summary>
+        /// <param name="clientIdentifier">The application's client identifier</param>
+        /// <param name="clientSecret">The application's client secret</param>
+        /// <param name="accessToken">An access token, if you've already obtained one.</param>
+        /// <param name="refreshToken">A refresh token, if you've already obtained one.</param>
+        /// <param name="accessTokenIssued">When the access token was issued.</param>
+        /// <param name="accessTokenExpiry">When the access token expires.</param>
+        /// <param name="backupClientIdentifier">A backup client identifier, for the OAuth backup server.</param>
+        /// <param name="backupClientSecret">A backup client secret, for the OAuth backup server.</param>
+        /// <param name="backupTokenServerUri">The backup OAuth server's URI.</param>
+        /// <param name="apiKey">Your project's API key, for the YouTube Data API (v3). (optional)</param>
+        public YouTubeClient(string clientIdentifier, string clientSecret, string accessToken = null, string refreshToken = null, DateTime? accessTokenIssued = null, DateTime? accessTokenExpiry = null, string backupClientIdentifier = null, string backupClientSecret = null, Uri backupTokenServerUri = null, string apiKey = null)
+            : base(clientIdentifier, clientSecret, new[] { YouTubeService.Scope.Youtube }, accessToken, refreshToken, accessTokenIssued, accessTokenExpiry, backupClientIdentifier, backupClientSecret, backupTokenServerUri, apiKey)
+        { }
+
+        #region Enums
+
+        /// <summary>
+        /// How a video or broadcast can be viewed.
+        /// </summary>
+        public enum YouTubeVideoPrivacy
+        {
+            [StringValue("public")]
+            Public,
+            [StringValue("unlisted")]
+            Unlisted,
+            [StringValue("private")]
+            Private
+        }
+
+        /// <summary>
+        /// A video's license.
+        /// </summary>
+        public enum YouTubeVideoLicense
+        {
+            [StringValue("youtube")]
+            YouTube,
+            [StringValue("creativeCommon")]
+            CreativeCommon
+        }
+
+        /// <summary>
+        /// The resolution of the video that a live stream sends.
+        /// </summary>
+        public enum LiveStreamCdnResolution
+        {
+            [StringValue("240p")]
+            Resolution240p,
+            [StringValue("360p")]
+            Resolution360p,
+            [StringValue("480p")]
+            Resolution480p,
+            [StringValue("720p")]
+            Resolution720p,
+            [StringValue("1080p")]
+            Resolution1080p,
+            [StringValue("1440p")]
+            Resolution1440p,
+            [StringValue("2160p")]
+            Resolution2160p,
+            [StringValue("variable")]
+            Variable
+        }
+
+        /// <summary>
+        /// The frame rate of the video that a live stream sends.
+        /// </summary>
+        public enum LiveStreamCdnFrameRate
+        {
+            [StringValue("30fps")]
+            FrameRate30fps,
+            [StringValue("60fps")]
+            FrameRate60fps,
+            [StringValue("variable")]
+            Variable
+        }
+
+        /// <summary>
+        /// The older format of a live stream, which the resolution and frame rate replace.
+        /// </summary>
+        public enum LiveStreamCdnFormat
+        {
+            [StringValue("240p")]
+            Format240p,
+            [StringValue("360p")]
+            Format360p,
+            [StringValue("480p")]
+            Format480p,
+            [StringValue("720p")]
+            Format720p,
+            [StringValue("1080p")]
+            Format1080p,
+            [StringValue("1440p")]
+            Format1440p,
+            [StringValue("2160p")]
+            Format2160p
+        }
+
+        #endregion
+
+        #region Videos
+
+        public Video GetVideo(string id)
+        {
+            return RunTaskSynchronously(() => GetVideoAsync(id));
+        }
+
+        /// <summary>
+        /// Reads the snippet, status and recording details of the video with this id. The result is
+        /// null when no video has that id.
+        /// </summary>
+        public async Task<Video> GetVideoAsync(string id)
+        {
+            return await ExecuteWithExceptionHandlingAsync<Video>(async () =>
+            {
+                if (!Authorized)
+                    return null;
+
+                VideosResource.ListRequest request = YoutubeServiceInitializer().Videos.List("snippet,status,recordingDetails");
+                request.Id = id;
+                VideoListResponse response = await request.ExecuteAsync();
+
+                return response.Items.FirstOrDefault();
+            });
+        }
+
+        public Video UpdateVideo(Video video, VideoProperties propertiesToUpdate)
+        {
+            return RunTaskSynchronously(() => UpdateVideoAsync(video, propertiesToUpdate));
+        }
+
+        /// <summary>
+        /// Puts each non-null property on the given video, which changes in place, and sends it. The
+        /// result is the video as the service stored it.
+        /// </summary>
+        public async Task<Video> UpdateVideoAsync(Video video, VideoProperties propertiesToUpdate)
+        {
+            return await ExecuteWithExceptionHandlingAsync<Video>(async () =>
+            {
+                if (!Authorized)
+                    return null;
+
+                VideoSnippet snippet = video.Snippet = video.Snippet ?? new VideoSnippet();
+                if (propertiesToUpdate.Title != null)
+                    snippet.Title = propertiesToUpdate.Title;
+                if (propertiesToUpdate.Description != null)
+                    snippet.Description = propertiesToUpdate.Description;
+                if (propertiesToUpdate.Tags != null)
+                    snippet.Tags = propertiesToUpdate.Tags;
+                if (propertiesToUpdate.CategoryId != null)
+                    snippet.CategoryId = propertiesToUpdate.CategoryId;
+
+                VideoStatus status = video.Status = video.Status ?? new VideoStatus();
+                if (propertiesToUpdate.Embeddable != null)
+                    status.Embeddable = propertiesToUpdate.Embeddable;
+                if (propertiesToUpdate.License != null)
+                    status.License = ToStringParameter(propertiesToUpdate.License.Value);
+                if (propertiesToUpdate.PublicStatsViewable != null)
+                    status.PublicStatsViewable = propertiesToUpdate.PublicStatsViewable;
+                if (propertiesToUpdate.PublishAt != null)
+                    status.PublishAt = propertiesToUpdate.PublishAt;
+                if (propertiesToUpdate.Privacy != null)
+                    status.PrivacyStatus = ToStringParameter(propertiesToUpdate.Privacy.Value);
+
+                VideoRecordingDetails recordingDetails = video.RecordingDetails = video.RecordingDetails ?? new VideoRecordingDetails();
+                if (propertiesToUpdate.LocationDescription != null)
+                    recordingDetails.LocationDescription = propertiesToUpdate.LocationDescription;
+                if (propertiesToUpdate.Latitude != null || propertiesToUpdate.Longitude != null)
+                {
+                    GeoPoint location = recordingDetails.Location = recordingDetails.Location ?? new GeoPoint();
+                    location.Latitude = propertiesToUpdate.Latitude ?? location.Latitude;
+                    location.Longitude = propertiesToUpdate.Longitude ?? location.Longitude;
+                }
+                if (propertiesToUpdate.RecordingDate != null)
+                    recordingDetails.RecordingDate = propertiesToUpdate.RecordingDate;
+
+                VideosResource.UpdateRequest request = YoutubeServiceInitializer().Videos.Update(video, "snippet,status,recordingDetails");
+                return await request.ExecuteAsync();
+            });
+        }
+
+        #endregion
+
+        #region Helpers
+
+        private YouTubeService YoutubeServiceInitializer()
+        {
+            return new YouTubeService(GetInitializer());
+        }
+
+        private static CdnSettings CreateCdnSettings(LiveStreamCdnFormat format)
+        {
+            return new CdnSettings() { Format = ToStringParameter(format) };
+        }
+
+        /// <summary>
+        /// Gives the API's string for a value of one of the enums above.
+        /// </summary>
+        private static string ToStringParameter(Enum value)
+        {
+            return Utilities.GetEnumStringValue(value);
+        }
+
+        #endregion
+    }
+}
