@@ -169,12 +169,20 @@ namespace GoogleServicesAPI {
                     // A new primary flow is built for each exchange so that it picks up the
                     // current client id, secret and scopes.
                     var googleAuthorizationCodeFlow = CreatePrimaryAuthorizationCodeFlow();
-                    var token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(
-                        null,
-                        authCode,
-                        RedirectUri,
-                        cancellationToken
-                    ).ConfigureAwait(false);
+                    TokenResponse token;
+                    try {
+                        token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(
+                            null,
+                            authCode,
+                            RedirectUri,
+                            cancellationToken
+                        ).ConfigureAwait(false);
+                    } catch (Exception ex) when (!(ex is OperationCanceledException) && HasSecondaryAuthorizationCodeFlow) {
+                        // When the primary token server refuses the exchange, the backup one is
+                        // asked with the same code.
+                        googleAuthorizationCodeFlow = CreateSecondaryAuthorizationCodeFlow();
+                        token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(null, authCode, RedirectUri, cancellationToken).ConfigureAwait(false);
+                    }
 
                     if (token == null) {
                         return false;
@@ -231,6 +239,19 @@ namespace GoogleServicesAPI {
         #endregion
 
         #region Public Properties
+
+        /// <summary>
+        /// The OAuth server under which the consent ("auth"), token ("token") and revoke ("revoke")
+        /// addresses lie. It is read each time a flow is made; the backup flow keeps
+        /// BackupTokenServerUri as its token address.
+        /// </summary>
+        public static Uri OAuthServerUri { get; set; } = new Uri("https://accounts.google.com/o/oauth2/");
+
+        /// <summary>
+        /// The address at which the services answer, or null for each service's own address. It is
+        /// read each time a service is made.
+        /// </summary>
+        public static Uri ServiceBaseUri { get; set; }
 
         public Person GoogleProfile {
             get {
@@ -409,8 +430,8 @@ namespace GoogleServicesAPI {
         private IAuthorizationCodeFlow CreatePrimaryAuthorizationCodeFlow() {
             return new GoogleAuthorizationCodeFlow(
                 new FlowInitializer(
-                    "https://accounts.google.com/o/oauth2/auth",
-                    "https://accounts.google.com/o/oauth2/token"
+                    new Uri(OAuthServerUri, "auth").AbsoluteUri,
+                    new Uri(OAuthServerUri, "token").AbsoluteUri
                 ) {
                     ClientSecrets = _clientSecretsPrimary,
                     Scopes = _scopes
@@ -425,7 +446,7 @@ namespace GoogleServicesAPI {
         private IAuthorizationCodeFlow CreateSecondaryAuthorizationCodeFlow() {
             return new GoogleAuthorizationCodeFlow(
                 new FlowInitializer(
-                    "https://accounts.google.com/o/oauth2/auth",
+                    new Uri(OAuthServerUri, "auth").AbsoluteUri,
                     BackupTokenServerUri.AbsoluteUri
                 ) {
                     ClientSecrets = _clientSecretsSecondary,
@@ -436,12 +457,12 @@ namespace GoogleServicesAPI {
 
 
         /// <summary>
-        /// Exposes the initializer constructor that takes both server addresses; Google's revoke
-        /// address completes it.
+        /// Exposes the initializer constructor that takes both server addresses; the revoke address
+        /// under OAuthServerUri completes it.
         /// </summary>
         private class FlowInitializer : GoogleAuthorizationCodeFlow.Initializer {
             public FlowInitializer(string authorizationServerUrl, string tokenServerUrl)
-                : base(authorizationServerUrl, tokenServerUrl, "https://accounts.google.com/o/oauth2/revoke") {
+                : base(authorizationServerUrl, tokenServerUrl, new Uri(OAuthServerUri, "revoke").AbsoluteUri) {
             }
         }
 
@@ -454,6 +475,7 @@ namespace GoogleServicesAPI {
         protected virtual BaseClientService.Initializer GetInitializer() {
             return new BaseClientService.Initializer {
                 ApiKey = ApiKey,
+                BaseUri = ServiceBaseUri == null ? null : ServiceBaseUri.AbsoluteUri,
                 HttpClientInitializer = _userCredential
             };
         }
