@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
+using Google.Apis.Upload;
 using Google.Apis.Util;
 using Google.Apis.YouTube.v3;
 using Google.Apis.YouTube.v3.Data;
@@ -157,48 +161,204 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                VideoSnippet snippet = video.Snippet = video.Snippet ?? new VideoSnippet();
-                if (propertiesToUpdate.Title != null)
-                    snippet.Title = propertiesToUpdate.Title;
-                if (propertiesToUpdate.Description != null)
-                    snippet.Description = propertiesToUpdate.Description;
-                if (propertiesToUpdate.Tags != null)
-                    snippet.Tags = propertiesToUpdate.Tags;
-                if (propertiesToUpdate.CategoryId != null)
-                    snippet.CategoryId = propertiesToUpdate.CategoryId;
-
-                VideoStatus status = video.Status = video.Status ?? new VideoStatus();
-                if (propertiesToUpdate.Embeddable != null)
-                    status.Embeddable = propertiesToUpdate.Embeddable;
-                if (propertiesToUpdate.License != null)
-                    status.License = ToStringParameter(propertiesToUpdate.License.Value);
-                if (propertiesToUpdate.PublicStatsViewable != null)
-                    status.PublicStatsViewable = propertiesToUpdate.PublicStatsViewable;
-                if (propertiesToUpdate.PublishAt != null)
-                    status.PublishAt = propertiesToUpdate.PublishAt;
-                if (propertiesToUpdate.Privacy != null)
-                    status.PrivacyStatus = ToStringParameter(propertiesToUpdate.Privacy.Value);
-
-                VideoRecordingDetails recordingDetails = video.RecordingDetails = video.RecordingDetails ?? new VideoRecordingDetails();
-                if (propertiesToUpdate.LocationDescription != null)
-                    recordingDetails.LocationDescription = propertiesToUpdate.LocationDescription;
-                if (propertiesToUpdate.Latitude != null || propertiesToUpdate.Longitude != null)
-                {
-                    GeoPoint location = recordingDetails.Location = recordingDetails.Location ?? new GeoPoint();
-                    location.Latitude = propertiesToUpdate.Latitude ?? location.Latitude;
-                    location.Longitude = propertiesToUpdate.Longitude ?? location.Longitude;
-                }
-                if (propertiesToUpdate.RecordingDate != null)
-                    recordingDetails.RecordingDate = propertiesToUpdate.RecordingDate;
+                ApplyVideoProperties(video, propertiesToUpdate);
 
                 VideosResource.UpdateRequest request = YoutubeServiceInitializer().Videos.Update(video, "snippet,status,recordingDetails");
                 return await request.ExecuteAsync();
             });
         }
 
+        public Dictionary<string, string> GetCategoryNames(string regionCode = "US")
+        {
+            return RunTaskSynchronously(() => GetCategoryNamesAsync(regionCode));
+        }
+
+        /// <summary>
+        /// The video categories of the region, as their ids to their titles.
+        /// </summary>
+        public async Task<Dictionary<string, string>> GetCategoryNamesAsync(string regionCode = "US")
+        {
+            return await ExecuteWithExceptionHandlingAsync<Dictionary<string, string>>(async () =>
+            {
+                if (!Authorized)
+                    return null;
+
+                VideoCategoriesResource.ListRequest request = YoutubeServiceInitializer().VideoCategories.List("snippet");
+                request.RegionCode = regionCode;
+                VideoCategoryListResponse response = await request.ExecuteAsync();
+
+                return response.Items.ToDictionary(category => category.Id, category => category.Snippet.Title);
+            });
+        }
+
+        #endregion
+
+        #region Uploads
+
+        public IUploadInstance UploadVideo(string filePath, VideoProperties properties, UploadVideoOptions options)
+        {
+            return RunTaskSynchronously(() => UploadVideoAsync(filePath, properties, options));
+        }
+
+        /// <summary>
+        /// Starts uploading the file in the background. The file is opened here and closed when the
+        /// upload instance is disposed.
+        /// </summary>
+        public async Task<IUploadInstance> UploadVideoAsync(string filePath, VideoProperties properties, UploadVideoOptions options)
+        {
+            return await UploadVideoAsyncInternal(() => File.OpenRead(filePath), filePath, properties, options);
+        }
+
+        public IUploadInstance UploadVideo(Stream stream, VideoProperties properties, UploadVideoOptions options)
+        {
+            return RunTaskSynchronously(() => UploadVideoAsync(stream, properties, options));
+        }
+
+        /// <summary>
+        /// Starts uploading the stream in the background. The stream stays the caller's to close.
+        /// </summary>
+        public async Task<IUploadInstance> UploadVideoAsync(Stream stream, VideoProperties properties, UploadVideoOptions options)
+        {
+            return await UploadVideoAsyncInternal(() => stream, null, properties, options);
+        }
+
+        /// <summary>
+        /// The stream is opened only after the authorization check passes. OnVideoUploadCompleted is
+        /// raised when the upload ends, however it ends.
+        /// </summary>
+        private async Task<IUploadInstance> UploadVideoAsyncInternal(Func<Stream> openStream, string filePath, VideoProperties properties, UploadVideoOptions options)
+        {
+            return await ExecuteWithExceptionHandlingAsync<IUploadInstance>(() =>
+            {
+                if (!Authorized)
+                    return Task.FromResult<IUploadInstance>(null);
+
+                Video video = new Video();
+                ApplyVideoProperties(video, properties);
+                Stream stream = openStream();
+
+                VideosResource.InsertMediaUpload upload = YoutubeServiceInitializer().Videos.Insert(video, "snippet,status,recordingDetails", stream, "video/*");
+                upload.AutoLevels = options.AutoLevels;
+                upload.NotifySubscribers = options.NotifySubscribers;
+                upload.Stabilize = options.Stabilize;
+
+                // The chunk is no larger than MaxChunkSize, nor than the length split into
+                // MinChunkCount parts, and is kept a multiple of the minimum chunk size.
+                int chunkSize = options.MaxChunkSize ?? ResumableUpload.DefaultChunkSize;
+                if (options.MinChunkCount > 0 && stream.CanSeek)
+                    chunkSize = (int)Math.Min(chunkSize, stream.Length / options.MinChunkCount.Value);
+                upload.ChunkSize = Math.Max(ResumableUpload.MinimumChunkSize, chunkSize - chunkSize % ResumableUpload.MinimumChunkSize);
+
+                return Task.FromResult<IUploadInstance>(new UploadInstance(this, upload, stream, filePath));
+            });
+        }
+
+        /// <summary>
+        /// Follows one upload, which starts when the instance is made.
+        /// </summary>
+        private class UploadInstance : IUploadInstance
+        {
+            private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
+            private readonly Stream _stream;
+            private readonly Task<IUploadProgress> _uploadTask;
+            private IUploadProgress _progress;
+
+            public UploadInstance(YouTubeClient client, VideosResource.InsertMediaUpload upload, Stream stream, string filePath)
+            {
+                _stream = stream;
+                FilePath = filePath;
+                ContentLength = stream.CanSeek ? stream.Length : -1;
+                upload.ProgressChanged += progress => _progress = progress;
+
+                _uploadTask = upload.UploadAsync(_cancellation.Token);
+                _uploadTask.ContinueWith(task =>
+                {
+                    _progress = task.Result;
+                    VideoUploadCompletedEventHandler handler = client.OnVideoUploadCompleted;
+                    if (handler != null)
+                        handler(client, new VideoUploadCompletedEventArgs(this, UploadStatus == UploadStatus.Completed ? upload.ResponseBody : null));
+                });
+            }
+
+            public string FilePath { get; private set; }
+
+            public long BytesSent { get { return _progress == null ? 0 : _progress.BytesSent; } }
+
+            public long ContentLength { get; private set; }
+
+            public UploadStatus UploadStatus { get { return _progress == null ? UploadStatus.NotStarted : _progress.Status; } }
+
+            public Exception Exception { get { return _progress == null ? null : _progress.Exception; } }
+
+            public bool Disposed { get; private set; }
+
+            /// <summary>
+            /// Cancels the upload and waits for it to stop.
+            /// </summary>
+            public string CancelUpload()
+            {
+                _cancellation.Cancel();
+                _progress = _uploadTask.Result;
+                return UploadStatus.ToString();
+            }
+
+            /// <summary>
+            /// Stops the upload and closes the file that the instance opened.
+            /// </summary>
+            public void Dispose()
+            {
+                if (Disposed)
+                    return;
+                _cancellation.Cancel();
+                if (FilePath != null)
+                    _stream.Dispose();
+                Disposed = true;
+            }
+        }
+
         #endregion
 
         #region Helpers
+
+        /// <summary>
+        /// Puts each non-null property on the video's snippet, status and recording details.
+        /// </summary>
+        private static void ApplyVideoProperties(Video video, VideoProperties propertiesToUpdate)
+        {
+            VideoSnippet snippet = video.Snippet = video.Snippet ?? new VideoSnippet();
+            if (propertiesToUpdate.Title != null)
+                snippet.Title = propertiesToUpdate.Title;
+            if (propertiesToUpdate.Description != null)
+                snippet.Description = propertiesToUpdate.Description;
+            if (propertiesToUpdate.Tags != null)
+                snippet.Tags = propertiesToUpdate.Tags;
+            if (propertiesToUpdate.CategoryId != null)
+                snippet.CategoryId = propertiesToUpdate.CategoryId;
+
+            VideoStatus status = video.Status = video.Status ?? new VideoStatus();
+            if (propertiesToUpdate.Embeddable != null)
+                status.Embeddable = propertiesToUpdate.Embeddable;
+            if (propertiesToUpdate.License != null)
+                status.License = ToStringParameter(propertiesToUpdate.License.Value);
+            if (propertiesToUpdate.PublicStatsViewable != null)
+                status.PublicStatsViewable = propertiesToUpdate.PublicStatsViewable;
+            if (propertiesToUpdate.PublishAt != null)
+                status.PublishAt = propertiesToUpdate.PublishAt;
+            if (propertiesToUpdate.Privacy != null)
+                status.PrivacyStatus = ToStringParameter(propertiesToUpdate.Privacy.Value);
+
+            VideoRecordingDetails recordingDetails = video.RecordingDetails = video.RecordingDetails ?? new VideoRecordingDetails();
+            if (propertiesToUpdate.LocationDescription != null)
+                recordingDetails.LocationDescription = propertiesToUpdate.LocationDescription;
+            if (propertiesToUpdate.Latitude != null || propertiesToUpdate.Longitude != null)
+            {
+                GeoPoint location = recordingDetails.Location = recordingDetails.Location ?? new GeoPoint();
+                location.Latitude = propertiesToUpdate.Latitude ?? location.Latitude;
+                location.Longitude = propertiesToUpdate.Longitude ?? location.Longitude;
+            }
+            if (propertiesToUpdate.RecordingDate != null)
+                recordingDetails.RecordingDate = propertiesToUpdate.RecordingDate;
+        }
 
         private YouTubeService YoutubeServiceInitializer()
         {

@@ -224,7 +224,54 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                return liveBroadcast;
+                // Each property that is set goes onto the broadcast, mapped as InsertLiveBroadcastAsync
+                // maps it; the others keep their values.
+                LiveBroadcastSnippet snippet = liveBroadcast.Snippet = liveBroadcast.Snippet ?? new LiveBroadcastSnippet();
+                if (propertiesToUpdate.Title != null)
+                    snippet.Title = propertiesToUpdate.Title;
+                if (propertiesToUpdate.Description != null)
+                    snippet.Description = propertiesToUpdate.Description;
+                if (propertiesToUpdate.StartTime != null)
+                    snippet.ScheduledStartTime = propertiesToUpdate.StartTime;
+                if (propertiesToUpdate.EndTime != null)
+                    snippet.ScheduledEndTime = propertiesToUpdate.EndTime;
+
+                LiveBroadcastStatus status = liveBroadcast.Status = liveBroadcast.Status ?? new LiveBroadcastStatus();
+                if (propertiesToUpdate.PrivacyStatus != null)
+                    status.PrivacyStatus = ToStringParameter(propertiesToUpdate.PrivacyStatus.Value);
+
+                LiveBroadcastContentDetails contentDetails = liveBroadcast.ContentDetails = liveBroadcast.ContentDetails ?? new LiveBroadcastContentDetails();
+                MonitorStreamInfo monitorStream = contentDetails.MonitorStream = contentDetails.MonitorStream ?? new MonitorStreamInfo();
+                if (propertiesToUpdate.EnableMonitorStream != null)
+                    monitorStream.EnableMonitorStream = propertiesToUpdate.EnableMonitorStream;
+                if (propertiesToUpdate.BroadcastStreamDelayMs != null)
+                    monitorStream.BroadcastStreamDelayMs = (uint?)propertiesToUpdate.BroadcastStreamDelayMs;
+                if (propertiesToUpdate.EnableDvr != null)
+                    contentDetails.EnableDvr = propertiesToUpdate.EnableDvr;
+                if (propertiesToUpdate.RecordFromStart != null)
+                    contentDetails.RecordFromStart = propertiesToUpdate.RecordFromStart;
+                if (propertiesToUpdate.EnableContentEncryption != null)
+                    contentDetails.ProjectionFormat = propertiesToUpdate.EnableContentEncryption.Value ? "360" : "rectangular";
+                if (propertiesToUpdate.EnableEmbed != null)
+                    contentDetails.EnableEmbed = propertiesToUpdate.EnableEmbed;
+                if (propertiesToUpdate.StartWithSlate != null)
+                    contentDetails.StartWithSlate = propertiesToUpdate.StartWithSlate;
+                if (propertiesToUpdate.EnableLowLatency != null)
+                {
+                    contentDetails.EnableLowLatency = propertiesToUpdate.EnableLowLatency;
+                    contentDetails.LatencyPreference = propertiesToUpdate.EnableLowLatency.Value ? "ultraLow" : "low";
+                }
+
+                LiveBroadcastsResource.UpdateRequest updateRequest = YoutubeServiceInitializer().LiveBroadcasts.Update(liveBroadcast, "id,snippet,contentDetails,status");
+                LiveBroadcast updateResponse = await updateRequest.ExecuteAsync();
+
+                // As in InsertLiveBroadcastAsync, the category and tags go onto the broadcast's video.
+                if (propertiesToUpdate.Category != null || propertiesToUpdate.Tags != null)
+                {
+                    SetInsertedLiveBroadcastProperties(updateResponse, new VideoProperties() { CategoryId = propertiesToUpdate.Category, Tags = propertiesToUpdate.Tags });
+                }
+
+                return updateResponse;
             });
         }
 

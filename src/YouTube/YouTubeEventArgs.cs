@@ -117,7 +117,7 @@ namespace GoogleServicesAPI.YouTube
         public int? MaxChunkSize;
 
         /// <summary>
-        /// The expected minimum number of bytes to send in each chunk.
+        /// The least number of chunks that the upload is split into.
         /// </summary>
         public int? MinChunkCount;
     }

@@ -53,6 +53,8 @@ namespace Stubs
             public string Id;
             public string DisplayName;
             public List<JsonObject> Moments = new List<JsonObject>();
+            public List<JsonObject> Broadcasts = new List<JsonObject>();
+            public List<JsonObject> Streams = new List<JsonObject>();
         }
 
         private class Grant
