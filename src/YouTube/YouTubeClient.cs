@@ -419,6 +419,8 @@ namespace GoogleServicesAPI.YouTube
 
                 LiveStreamsResource.ListRequest request = YoutubeServiceInitializer().LiveStreams.List("id,snippet,cdn,status");
                 request.Mine = mine;
+                request.MaxResults = maxResults;
+                request.PageToken = pageToken;
                 // Id is left unset when null, so the filter comes only from Mine.
                 if (id != null)
                     request.Id = id;

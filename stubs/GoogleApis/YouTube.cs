@@ -244,6 +244,9 @@ namespace Google.Apis.YouTube.v3
             [RequestParameter("mine", RequestParameterType.Query)]
             public virtual bool? Mine { get; set; }
 
+            [RequestParameter("maxResults", RequestParameterType.Query)]
+            public virtual uint? MaxResults { get; set; }
+
             [RequestParameter("pageToken", RequestParameterType.Query)]
             public virtual string PageToken { get; set; }
         }

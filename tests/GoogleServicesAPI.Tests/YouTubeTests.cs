@@ -124,7 +124,9 @@ namespace GoogleServicesAPI.Tests
 
             Assert.Equal(new[] { "Camera 2", "Old" }, client.GetOwnedLiveStreams().Select(s => s.Snippet.Title));
             Assert.Equal("Old", client.GetLiveStreams(new[] { old.Id }).Single().Snippet.Title);
-            Assert.Equal(2, client.ListLiveStreams(true).Items.Count);
+            LiveStreamListResponse first = client.ListLiveStreams(true, 1);
+            Assert.Equal("Camera 2", first.Items.Single().Snippet.Title);
+            Assert.Equal("Old", client.ListLiveStreams(true, 1, first.NextPageToken).Items.Single().Snippet.Title);
             Assert.Equal("Camera 2", client.ListLiveStreams(stream.Id).Items.Single().Snippet.Title);
         }
 
