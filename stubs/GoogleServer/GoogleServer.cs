@@ -258,10 +258,11 @@ namespace Stubs
             if (token == null || !(_refreshTokens.TryGetValue(token, out grant) || _accessTokens.TryGetValue(token, out grant)))
                 return OAuthError(400, "invalid_token", "Token expired or revoked");
 
-            foreach (string refreshToken in _refreshTokens.Where(pair => pair.Value.Account == grant.Account && pair.Value.ClientId == grant.ClientId).Select(pair => pair.Key).ToList())
-                _refreshTokens.Remove(refreshToken);
-            foreach (string accessToken in _accessTokens.Where(pair => pair.Value.Account == grant.Account && pair.Value.ClientId == grant.ClientId).Select(pair => pair.Key).ToList())
-                _accessTokens.Remove(accessToken);
+            foreach (Dictionary<string, Grant> tokens in new[] { _refreshTokens, _accessTokens })
+            {
+                foreach (string revoked in tokens.Where(pair => pair.Value.Account == grant.Account && pair.Value.ClientId == grant.ClientId).Select(pair => pair.Key).ToList())
+                    tokens.Remove(revoked);
+            }
             return new Reply(200, new JsonObject());
         }
 
