@@ -196,10 +196,11 @@ namespace GoogleServicesAPI {
                         authCode,
                         token
                     );
+                    GoogleProfile = null;
 
-                    // Reading GoogleProfile checks authorization again and loads the "me" profile.
-                    // Authorization therefore reports success only if that profile can be fetched
-                    // with the new token.
+                    // The earlier token's profile is dropped, so reading GoogleProfile checks
+                    // authorization again and loads the "me" profile. Authorization therefore
+                    // reports success only if that profile can be fetched with the new token.
                     return GoogleProfile != null;
 
                 }
@@ -216,7 +217,9 @@ namespace GoogleServicesAPI {
             return await ExecuteWithExceptionHandlingAsync(
                 async () => {
                     try {
-                        var result = await _userCredential.RevokeTokenAsync(CancellationToken.None);
+                        var result = await _userCredential.RevokeTokenAsync(CancellationToken.None).ConfigureAwait(false);
+                        // The revoked tokens are dropped too, and with them the cached profile.
+                        ClearTokens();
                         return result;
                     } catch (Exception) {
                         // If revocation fails, the local tokens are dropped anyway, so the

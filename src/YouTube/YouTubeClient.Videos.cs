@@ -139,10 +139,10 @@ namespace GoogleServicesAPI.YouTube
 
                 VideosResource.ListRequest request = YoutubeServiceInitializer().Videos.List("snippet,status,recordingDetails");
                 request.Id = id;
-                VideoListResponse response = await request.ExecuteAsync();
+                VideoListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
                 return response.Items.FirstOrDefault();
-            });
+            }).ConfigureAwait(false);
         }
 
         public Video UpdateVideo(Video video, VideoProperties propertiesToUpdate)
@@ -164,8 +164,8 @@ namespace GoogleServicesAPI.YouTube
                 ApplyVideoProperties(video, propertiesToUpdate);
 
                 VideosResource.UpdateRequest request = YoutubeServiceInitializer().Videos.Update(video, "snippet,status,recordingDetails");
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         public Dictionary<string, string> GetCategoryNames(string regionCode = "US")
@@ -185,10 +185,10 @@ namespace GoogleServicesAPI.YouTube
 
                 VideoCategoriesResource.ListRequest request = YoutubeServiceInitializer().VideoCategories.List("snippet");
                 request.RegionCode = regionCode;
-                VideoCategoryListResponse response = await request.ExecuteAsync();
+                VideoCategoryListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
                 return response.Items.ToDictionary(category => category.Id, category => category.Snippet.Title);
-            });
+            }).ConfigureAwait(false);
         }
 
         #endregion

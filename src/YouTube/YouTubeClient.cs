@@ -65,10 +65,10 @@ namespace GoogleServicesAPI.YouTube
                 if (id != null)
                     request.Id = id;
 
-                LiveBroadcastListResponse response = await request.ExecuteAsync();
+                LiveBroadcastListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
                 return response;
-            });
+            }).ConfigureAwait(false);
         }
 
         public IEnumerable<LiveBroadcast> GetLiveBroadcasts(LiveBroadcastsResource.ListRequest.BroadcastStatusEnum? broadcastStatus)
@@ -131,8 +131,7 @@ namespace GoogleServicesAPI.YouTube
 
         /// <summary>
         /// Blocking counterpart of InsertLiveBroadcastAsync. The optional content settings stay
-        /// null unless given, except ProjectionFormat and LatencyPreference, which always get a
-        /// value.
+        /// null unless given, except LatencyPreference, which always gets a value.
         /// </summary>
         public LiveBroadcast InsertLiveBroadcast(string title, string description, DateTime startTime, DateTime endTime, YouTubeVideoPrivacy privacyStatus, string category, string tags,
             bool? enableMonitorStream = null, long? broadcastStreamDelayMs = null, bool? enableDvr = null, bool? recordFromStart = null, bool? enableContentEncryption = null, bool? enableEmbed = null, bool? startWithSlate = null, bool? enableLowLatency = null)
@@ -165,16 +164,16 @@ namespace GoogleServicesAPI.YouTube
                         },
                         EnableDvr = enableDvr,
                         RecordFromStart = recordFromStart,
-                        ProjectionFormat = enableContentEncryption.GetValueOrDefault() ? "360" : "rectangular",
+                        EnableContentEncryption = enableContentEncryption,
                         EnableEmbed = enableEmbed,
                         StartWithSlate = startWithSlate,
                         EnableLowLatency = enableLowLatency,
-                        LatencyPreference = enableLowLatency.GetValueOrDefault() ? "ultraLow" : "low"
+                        LatencyPreference = enableLowLatency.GetValueOrDefault() ? "ultraLow" : "normal"
                     }
                 };
 
                 LiveBroadcastsResource.InsertRequest insertRequest = YoutubeServiceInitializer().LiveBroadcasts.Insert(liveBroadcast, "id,snippet,contentDetails,status");
-                LiveBroadcast insertResponse = await insertRequest.ExecuteAsync();
+                LiveBroadcast insertResponse = await insertRequest.ExecuteAsync().ConfigureAwait(false);
 
                 // The broadcast resource has no category or tag fields, so these are applied
                 // afterwards through a video update, and only when at least one of them was given.
@@ -185,7 +184,7 @@ namespace GoogleServicesAPI.YouTube
                 }
 
                 return insertResponse;
-            });
+            }).ConfigureAwait(false);
         }
 
         private void SetInsertedLiveBroadcastProperties(LiveBroadcast entry, VideoProperties properties)
@@ -251,7 +250,7 @@ namespace GoogleServicesAPI.YouTube
                 if (propertiesToUpdate.RecordFromStart != null)
                     contentDetails.RecordFromStart = propertiesToUpdate.RecordFromStart;
                 if (propertiesToUpdate.EnableContentEncryption != null)
-                    contentDetails.ProjectionFormat = propertiesToUpdate.EnableContentEncryption.Value ? "360" : "rectangular";
+                    contentDetails.EnableContentEncryption = propertiesToUpdate.EnableContentEncryption;
                 if (propertiesToUpdate.EnableEmbed != null)
                     contentDetails.EnableEmbed = propertiesToUpdate.EnableEmbed;
                 if (propertiesToUpdate.StartWithSlate != null)
@@ -259,11 +258,11 @@ namespace GoogleServicesAPI.YouTube
                 if (propertiesToUpdate.EnableLowLatency != null)
                 {
                     contentDetails.EnableLowLatency = propertiesToUpdate.EnableLowLatency;
-                    contentDetails.LatencyPreference = propertiesToUpdate.EnableLowLatency.Value ? "ultraLow" : "low";
+                    contentDetails.LatencyPreference = propertiesToUpdate.EnableLowLatency.Value ? "ultraLow" : "normal";
                 }
 
                 LiveBroadcastsResource.UpdateRequest updateRequest = YoutubeServiceInitializer().LiveBroadcasts.Update(liveBroadcast, "id,snippet,contentDetails,status");
-                LiveBroadcast updateResponse = await updateRequest.ExecuteAsync();
+                LiveBroadcast updateResponse = await updateRequest.ExecuteAsync().ConfigureAwait(false);
 
                 // As in InsertLiveBroadcastAsync, the category and tags go onto the broadcast's video.
                 if (propertiesToUpdate.Category != null || propertiesToUpdate.Tags != null)
@@ -272,7 +271,7 @@ namespace GoogleServicesAPI.YouTube
                 }
 
                 return updateResponse;
-            });
+            }).ConfigureAwait(false);
         }
 
         public LiveBroadcast BindLiveBroadcast(string id, string streamId)
@@ -294,8 +293,8 @@ namespace GoogleServicesAPI.YouTube
                 LiveBroadcastsResource.BindRequest request = YoutubeServiceInitializer().LiveBroadcasts.Bind(id, "id,contentDetails,status");
                 request.StreamId = streamId;
 
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         public LiveBroadcast UnbindLiveBroadcast(string id)
@@ -315,8 +314,8 @@ namespace GoogleServicesAPI.YouTube
                 LiveBroadcastsResource.BindRequest request = YoutubeServiceInitializer().LiveBroadcasts.Bind(id, "id,contentDetails,status");
                 request.StreamId = null;
 
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         public LiveBroadcast TransitionLiveBroadcast(string id, LiveBroadcastsResource.TransitionRequest.BroadcastStatusEnum broadcastStatus)
@@ -336,8 +335,8 @@ namespace GoogleServicesAPI.YouTube
                     return null;
 
                 LiveBroadcastsResource.TransitionRequest request = YoutubeServiceInitializer().LiveBroadcasts.Transition(broadcastStatus, id, "id,snippet,contentDetails,status");
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         public bool DeleteLiveBroadcast(string id)
@@ -355,9 +354,9 @@ namespace GoogleServicesAPI.YouTube
                     return false;
 
                 LiveBroadcastsResource.DeleteRequest deleteRequest = YoutubeServiceInitializer().LiveBroadcasts.Delete(id);
-                await deleteRequest.ExecuteAsync();
+                await deleteRequest.ExecuteAsync().ConfigureAwait(false);
                 return true;
-            });
+            }).ConfigureAwait(false);
         }
 
         public ulong? GetConcurrentViewers(string id)
@@ -378,13 +377,13 @@ namespace GoogleServicesAPI.YouTube
                 VideosResource.ListRequest list = YoutubeServiceInitializer().Videos.List("liveStreamingDetails");
                 list.Id = id;
                 list.MaxResults = 1;
-                VideoListResponse listResponse = await list.ExecuteAsync();
+                VideoListResponse listResponse = await list.ExecuteAsync().ConfigureAwait(false);
 
                 // This reads the first item and assumes the id matched a video. An empty Items
                 // list throws here, and the exception goes to ExecuteWithExceptionHandlingAsync. A
                 // video with no live details makes LiveStreamingDetails null.
                 return listResponse.Items[0].LiveStreamingDetails.ConcurrentViewers;
-            });
+            }).ConfigureAwait(false);
         }
 
         #endregion
@@ -425,10 +424,10 @@ namespace GoogleServicesAPI.YouTube
                 if (id != null)
                     request.Id = id;
 
-                LiveStreamListResponse response = await request.ExecuteAsync();
+                LiveStreamListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
                 return response;
-            });
+            }).ConfigureAwait(false);
         }
 
         public IEnumerable<LiveStream> GetLiveStreams(IEnumerable<string> streamIds)
@@ -471,7 +470,7 @@ namespace GoogleServicesAPI.YouTube
 
         public async Task<LiveStream> InsertLiveStreamAsync(string title, string description, LiveStreamCdnResolution resolution, LiveStreamCdnFrameRate frameRate, string ingestionType = "rtmp")
         {
-            return await InsertLiveStreamAsyncInternal(title, description, () => CreateCdnSettings(resolution, frameRate, ingestionType));
+            return await InsertLiveStreamAsyncInternal(title, description, () => CreateCdnSettings(resolution, frameRate, ingestionType)).ConfigureAwait(false);
         }
 
         [Obsolete]
@@ -483,7 +482,7 @@ namespace GoogleServicesAPI.YouTube
         [Obsolete]
         public async Task<LiveStream> InsertLiveStreamAsync(string title, string description, LiveStreamCdnFormat format, string ingestionType = "rtmp")
         {
-            return await InsertLiveStreamAsyncInternal(title, description, () => CreateCdnSettings(null, null, ingestionType, CreateCdnSettings(format)));
+            return await InsertLiveStreamAsyncInternal(title, description, () => CreateCdnSettings(null, null, ingestionType, CreateCdnSettings(format))).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -504,8 +503,8 @@ namespace GoogleServicesAPI.YouTube
                 };
 
                 LiveStreamsResource.InsertRequest request = YoutubeServiceInitializer().LiveStreams.Insert(newLiveStream, "id,snippet,cdn,status");
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         public LiveStream UpdateLiveStream(LiveStream liveStream, string title, string description, LiveStreamCdnResolution resolution, LiveStreamCdnFrameRate frameRate, string ingestionType = "rtmp", bool useOldApi = false)
@@ -515,7 +514,7 @@ namespace GoogleServicesAPI.YouTube
 
         public async Task<LiveStream> UpdateLiveStreamAsync(LiveStream liveStream, string title, string description, LiveStreamCdnResolution resolution, LiveStreamCdnFrameRate frameRate, string ingestionType = "rtmp", bool useOldApi = false)
         {
-            return await UpdateLiveStreamAsyncInternal(liveStream, title, description, () => CreateCdnSettings(resolution, frameRate, ingestionType));
+            return await UpdateLiveStreamAsyncInternal(liveStream, title, description, () => CreateCdnSettings(resolution, frameRate, ingestionType)).ConfigureAwait(false);
         }
 
         [Obsolete]
@@ -527,7 +526,7 @@ namespace GoogleServicesAPI.YouTube
         [Obsolete]
         public async Task<LiveStream> UpdateLiveStreamAsync(LiveStream liveStream, string title, string description, LiveStreamCdnFormat format, string ingestionType = "rtmp", bool useOldApi = false)
         {
-            return await UpdateLiveStreamAsyncInternal(liveStream, title, description, () => CreateCdnSettings(null, null, ingestionType, CreateCdnSettings(format)));
+            return await UpdateLiveStreamAsyncInternal(liveStream, title, description, () => CreateCdnSettings(null, null, ingestionType, CreateCdnSettings(format))).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -552,8 +551,8 @@ namespace GoogleServicesAPI.YouTube
                 };
 
                 LiveStreamsResource.UpdateRequest request = YoutubeServiceInitializer().LiveStreams.Update(newLiveStream, "id,snippet,cdn,status");
-                return await request.ExecuteAsync();
-            });
+                return await request.ExecuteAsync().ConfigureAwait(false);
+            }).ConfigureAwait(false);
         }
 
         /// <summary>

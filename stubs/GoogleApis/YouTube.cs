@@ -432,6 +432,9 @@ namespace Google.Apis.YouTube.v3.Data
         [JsonProperty("recordFromStart")]
         public bool? RecordFromStart { get; set; }
 
+        [JsonProperty("enableContentEncryption")]
+        public bool? EnableContentEncryption { get; set; }
+
         [JsonProperty("projection")]
         public string ProjectionFormat { get; set; }
 

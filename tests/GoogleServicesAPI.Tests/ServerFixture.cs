@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Stubs;
 using Xunit;
 
@@ -48,6 +49,30 @@ namespace GoogleServicesAPI.Tests
         {
             Assert.True(client.Authorize(GetCode(client, login)));
             return client;
+        }
+
+        /// <summary>
+        /// Makes the call on a thread whose synchronization context never runs what is posted to it, as a
+        /// busy UI thread doesn't, and fails if the call hangs.
+        /// </summary>
+        public static T OnBlockedContext<T>(Func<T> call)
+        {
+            T result = default(T);
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+                result = call();
+            }) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the call hangs");
+            return result;
+        }
+
+        private class BlockedContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
         }
 
         public void Dispose()

@@ -27,6 +27,9 @@ namespace GoogleServicesAPI.Tests
             Assert.True(client.Authorized);
             Assert.Equal("ann", client.UserProfile.DisplayName);
             Assert.NotNull(client.RefreshToken);
+
+            Assert.True(client.Authorize(GetCode(client, "amy")));
+            Assert.Equal("amy", client.UserProfile.DisplayName);
         }
 
         [Fact]
@@ -63,10 +66,13 @@ namespace GoogleServicesAPI.Tests
         {
             var client = SignIn(new GooglePlusClient(ClientId, ClientSecret), "dan");
 
-            Assert.True(client.RevokeToken());
+            string refreshToken = client.RefreshToken;
+            Assert.NotNull(client.UserProfile);
+            Assert.True(OnBlockedContext(() => client.RevokeToken()));
+            Assert.False(client.Authorized);
+            Assert.Null(client.UserProfile);
             Assert.Null(client.GetUserProfile("me"));
-            Assert.NotNull(client.LastException);
-            Assert.False(new GooglePlusClient(ClientId, ClientSecret, "expired", client.RefreshToken, DateTime.UtcNow.AddHours(-2), DateTime.UtcNow.AddHours(-1)).Authorized);
+            Assert.False(new GooglePlusClient(ClientId, ClientSecret, "expired", refreshToken, DateTime.UtcNow.AddHours(-2), DateTime.UtcNow.AddHours(-1)).Authorized);
         }
 
         [Fact]

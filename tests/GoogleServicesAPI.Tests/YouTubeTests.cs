@@ -57,18 +57,24 @@ namespace GoogleServicesAPI.Tests
         public void InsertAndUpdatePutCategoryAndTagsOnTheVideo()
         {
             var client = SignedIn("yt-insert");
-            LiveBroadcast broadcast = Insert(client, "Insert", "20", "games,live");
+            LiveBroadcast broadcast = OnBlockedContext(() => Insert(client, "Insert", "20", "games,live"));
             Assert.Equal("unlisted", broadcast.Status.PrivacyStatus);
-            Video video = client.GetVideo(broadcast.Id);
+            Video video = OnBlockedContext(() => client.GetVideo(broadcast.Id));
             Assert.Equal("20", video.Snippet.CategoryId);
             Assert.Equal(new[] { "games", "live" }, video.Snippet.Tags);
 
-            LiveBroadcast updated = client.UpdateLiveBroadcast(broadcast, new LiveBroadcastProperties { Title = "Updated", Category = "10", Tags = new[] { "music" }, EnableLowLatency = true });
+            LiveBroadcast updated = client.UpdateLiveBroadcast(broadcast, new LiveBroadcastProperties { Title = "Updated", Category = "10", Tags = new[] { "music" }, EnableLowLatency = true, EnableContentEncryption = true });
             Assert.Equal("Updated", updated.Snippet.Title);
+            Assert.True(updated.ContentDetails.EnableContentEncryption);
+            Assert.NotEqual("360", updated.ContentDetails.ProjectionFormat);
             Assert.Equal("ultraLow", updated.ContentDetails.LatencyPreference);
             Assert.Equal("unlisted", updated.Status.PrivacyStatus);
             Assert.Equal("10", client.GetVideo(broadcast.Id).Snippet.CategoryId);
             Assert.Equal(new[] { "music" }, client.GetVideo(broadcast.Id).Snippet.Tags);
+
+            LiveBroadcast encrypted = client.InsertLiveBroadcast("Encrypted", "", DateTime.UtcNow.AddHours(1), DateTime.UtcNow.AddHours(2), YouTubeVideoPrivacy.Unlisted, null, null, enableContentEncryption: true);
+            Assert.True(encrypted.ContentDetails.EnableContentEncryption);
+            Assert.NotEqual("360", encrypted.ContentDetails.ProjectionFormat);
         }
 
         [Fact]
