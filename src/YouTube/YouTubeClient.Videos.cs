@@ -137,7 +137,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                VideosResource.ListRequest request = YoutubeServiceInitializer().Videos.List("snippet,status,recordingDetails");
+                VideosResource.ListRequest request = CreateYouTubeService().Videos.List("snippet,status,recordingDetails");
                 request.Id = id;
                 VideoListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
@@ -163,7 +163,7 @@ namespace GoogleServicesAPI.YouTube
 
                 ApplyVideoProperties(video, propertiesToUpdate);
 
-                VideosResource.UpdateRequest request = YoutubeServiceInitializer().Videos.Update(video, "snippet,status,recordingDetails");
+                VideosResource.UpdateRequest request = CreateYouTubeService().Videos.Update(video, "snippet,status,recordingDetails");
                 return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
@@ -183,7 +183,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                VideoCategoriesResource.ListRequest request = YoutubeServiceInitializer().VideoCategories.List("snippet");
+                VideoCategoriesResource.ListRequest request = CreateYouTubeService().VideoCategories.List("snippet");
                 request.RegionCode = regionCode;
                 VideoCategoryListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
 
@@ -237,7 +237,7 @@ namespace GoogleServicesAPI.YouTube
                 ApplyVideoProperties(video, properties);
                 Stream stream = openStream();
 
-                VideosResource.InsertMediaUpload upload = YoutubeServiceInitializer().Videos.Insert(video, "snippet,status,recordingDetails", stream, "video/*");
+                VideosResource.InsertMediaUpload upload = CreateYouTubeService().Videos.Insert(video, "snippet,status,recordingDetails", stream, "video/*");
                 upload.AutoLevels = options.AutoLevels;
                 upload.NotifySubscribers = options.NotifySubscribers;
                 upload.Stabilize = options.Stabilize;
@@ -360,7 +360,7 @@ namespace GoogleServicesAPI.YouTube
                 recordingDetails.RecordingDate = propertiesToUpdate.RecordingDate;
         }
 
-        private YouTubeService YoutubeServiceInitializer()
+        private YouTubeService CreateYouTubeService()
         {
             return new YouTubeService(GetInitializer());
         }

@@ -53,7 +53,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                LiveBroadcastsResource.ListRequest request = YoutubeServiceInitializer().LiveBroadcasts.List("id,snippet,contentDetails,status");
+                LiveBroadcastsResource.ListRequest request = CreateYouTubeService().LiveBroadcasts.List("id,snippet,contentDetails,status");
                 request.Mine = mine;
                 request.BroadcastStatus = broadcastStatus;
                 request.Default = getDefault;
@@ -172,7 +172,7 @@ namespace GoogleServicesAPI.YouTube
                     }
                 };
 
-                LiveBroadcastsResource.InsertRequest insertRequest = YoutubeServiceInitializer().LiveBroadcasts.Insert(liveBroadcast, "id,snippet,contentDetails,status");
+                LiveBroadcastsResource.InsertRequest insertRequest = CreateYouTubeService().LiveBroadcasts.Insert(liveBroadcast, "id,snippet,contentDetails,status");
                 LiveBroadcast insertResponse = await insertRequest.ExecuteAsync().ConfigureAwait(false);
 
                 // The broadcast resource has no category or tag fields, so these are applied
@@ -261,7 +261,7 @@ namespace GoogleServicesAPI.YouTube
                     contentDetails.LatencyPreference = propertiesToUpdate.EnableLowLatency.Value ? "ultraLow" : "normal";
                 }
 
-                LiveBroadcastsResource.UpdateRequest updateRequest = YoutubeServiceInitializer().LiveBroadcasts.Update(liveBroadcast, "id,snippet,contentDetails,status");
+                LiveBroadcastsResource.UpdateRequest updateRequest = CreateYouTubeService().LiveBroadcasts.Update(liveBroadcast, "id,snippet,contentDetails,status");
                 LiveBroadcast updateResponse = await updateRequest.ExecuteAsync().ConfigureAwait(false);
 
                 // As in InsertLiveBroadcastAsync, the category and tags go onto the broadcast's video.
@@ -290,7 +290,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                LiveBroadcastsResource.BindRequest request = YoutubeServiceInitializer().LiveBroadcasts.Bind(id, "id,contentDetails,status");
+                LiveBroadcastsResource.BindRequest request = CreateYouTubeService().LiveBroadcasts.Bind(id, "id,contentDetails,status");
                 request.StreamId = streamId;
 
                 return await request.ExecuteAsync().ConfigureAwait(false);
@@ -311,7 +311,7 @@ namespace GoogleServicesAPI.YouTube
 
                 // Unbinding is a bind call with no stream id, so the broadcast is left with no
                 // stream attached.
-                LiveBroadcastsResource.BindRequest request = YoutubeServiceInitializer().LiveBroadcasts.Bind(id, "id,contentDetails,status");
+                LiveBroadcastsResource.BindRequest request = CreateYouTubeService().LiveBroadcasts.Bind(id, "id,contentDetails,status");
                 request.StreamId = null;
 
                 return await request.ExecuteAsync().ConfigureAwait(false);
@@ -334,7 +334,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                LiveBroadcastsResource.TransitionRequest request = YoutubeServiceInitializer().LiveBroadcasts.Transition(broadcastStatus, id, "id,snippet,contentDetails,status");
+                LiveBroadcastsResource.TransitionRequest request = CreateYouTubeService().LiveBroadcasts.Transition(broadcastStatus, id, "id,snippet,contentDetails,status");
                 return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
@@ -353,7 +353,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return false;
 
-                LiveBroadcastsResource.DeleteRequest deleteRequest = YoutubeServiceInitializer().LiveBroadcasts.Delete(id);
+                LiveBroadcastsResource.DeleteRequest deleteRequest = CreateYouTubeService().LiveBroadcasts.Delete(id);
                 await deleteRequest.ExecuteAsync().ConfigureAwait(false);
                 return true;
             }).ConfigureAwait(false);
@@ -374,7 +374,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                VideosResource.ListRequest list = YoutubeServiceInitializer().Videos.List("liveStreamingDetails");
+                VideosResource.ListRequest list = CreateYouTubeService().Videos.List("liveStreamingDetails");
                 list.Id = id;
                 list.MaxResults = 1;
                 VideoListResponse listResponse = await list.ExecuteAsync().ConfigureAwait(false);
@@ -416,7 +416,7 @@ namespace GoogleServicesAPI.YouTube
                 if (!Authorized)
                     return null;
 
-                LiveStreamsResource.ListRequest request = YoutubeServiceInitializer().LiveStreams.List("id,snippet,cdn,status");
+                LiveStreamsResource.ListRequest request = CreateYouTubeService().LiveStreams.List("id,snippet,cdn,status");
                 request.Mine = mine;
                 request.MaxResults = maxResults;
                 request.PageToken = pageToken;
@@ -502,7 +502,7 @@ namespace GoogleServicesAPI.YouTube
                     Cdn = createCdnSettingsFunc()
                 };
 
-                LiveStreamsResource.InsertRequest request = YoutubeServiceInitializer().LiveStreams.Insert(newLiveStream, "id,snippet,cdn,status");
+                LiveStreamsResource.InsertRequest request = CreateYouTubeService().LiveStreams.Insert(newLiveStream, "id,snippet,cdn,status");
                 return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
@@ -550,7 +550,7 @@ namespace GoogleServicesAPI.YouTube
                     Cdn = createCdnSettingsFunc()
                 };
 
-                LiveStreamsResource.UpdateRequest request = YoutubeServiceInitializer().LiveStreams.Update(newLiveStream, "id,snippet,cdn,status");
+                LiveStreamsResource.UpdateRequest request = CreateYouTubeService().LiveStreams.Update(newLiveStream, "id,snippet,cdn,status");
                 return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
