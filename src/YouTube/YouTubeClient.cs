@@ -65,9 +65,7 @@ namespace GoogleServicesAPI.YouTube
                 if (id != null)
                     request.Id = id;
 
-                LiveBroadcastListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
-
-                return response;
+                return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
 
@@ -85,10 +83,10 @@ namespace GoogleServicesAPI.YouTube
         {
             // A null result means the client was not authorized. Otherwise the first item is the
             // default broadcast, and this returns null when none exist.
-            IEnumerable<LiveBroadcast> r = GetLiveBroadcasts(null, null, true, null);
-            if (r == null)
+            IEnumerable<LiveBroadcast> broadcasts = GetLiveBroadcasts(null, null, true, null);
+            if (broadcasts == null)
                 return null;
-            return r.FirstOrDefault();
+            return broadcasts.FirstOrDefault();
         }
 
         /// <summary>
@@ -424,9 +422,7 @@ namespace GoogleServicesAPI.YouTube
                 if (id != null)
                     request.Id = id;
 
-                LiveStreamListResponse response = await request.ExecuteAsync().ConfigureAwait(false);
-
-                return response;
+                return await request.ExecuteAsync().ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
 
