@@ -73,7 +73,7 @@ namespace GoogleServicesAPI {
 
             _userCredential = new UserCredential(
                 CreatePrimaryAuthorizationCodeFlow(),
-                null,
+                DataStoreUserId,
                 BuildTokenResponse(accessToken, refreshToken, accessTokenIssued, accessTokenExpiry)
             );
         }
@@ -172,7 +172,7 @@ namespace GoogleServicesAPI {
                     TokenResponse token;
                     try {
                         token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(
-                            null,
+                            DataStoreUserId,
                             authCode,
                             RedirectUri,
                             cancellationToken
@@ -181,7 +181,7 @@ namespace GoogleServicesAPI {
                         // When the primary token server refuses the exchange, the backup one is
                         // asked with the same code.
                         googleAuthorizationCodeFlow = CreateSecondaryAuthorizationCodeFlow();
-                        token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(null, authCode, RedirectUri, cancellationToken).ConfigureAwait(false);
+                        token = await googleAuthorizationCodeFlow.ExchangeCodeForTokenAsync(DataStoreUserId, authCode, RedirectUri, cancellationToken).ConfigureAwait(false);
                     }
 
                     if (token == null) {
